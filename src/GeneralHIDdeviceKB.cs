@@ -125,4 +125,21 @@ namespace GenericHid
         public UInt16 Checksum;
     };
 
+    /// <summary>
+    /// Part numbers that SerialCommander.FindTheHid tells apart.
+    /// </summary>
+    enum SK52PartNumber
+    {
+        P21024YE = 0x5220,          // SMBus keyboard, AppCode
+        P21025YE = 0x5221,          // HID over I2C keyboard, AppCode
+        P21136Bootcode = 0x5290,    // HID over I2C BootCode
+        P21137Bootcode = 0x5291,    // SMBus BootCode
+        NoPartNoInBootCode = 0xFFFF // part number read from an erased AppCode area
+    };
+
+    enum SK52FlashVerificationStatus
+    {
+        FAIL = 0
+    };
+
 }

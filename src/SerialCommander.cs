@@ -144,7 +144,7 @@ namespace GenericHid
 			bool success = true;
 			// Only a device known to be in AppCode is reset; otherwise this returns true without
 			// touching the device.
-			if (this.AppType == (byte)SK52AppType.AppCode)
+			if (this.AppType == (byte)SkAppType.AppCode)
 			{
 				Common.DisplayResultNextLine("Reset the Device to BootCode Mode.");
 				success = false;
@@ -161,7 +161,7 @@ namespace GenericHid
 					System.Threading.Thread.Sleep(250);
 
 					this.FindTheHid(true);
-					if (this.myDeviceDetected && this.AppType == (byte)SK52AppType.BootCode)
+					if (this.myDeviceDetected && this.AppType == (byte)SkAppType.BootCode)
 					{
 						success = true;
 						break;
@@ -179,7 +179,7 @@ namespace GenericHid
 		public bool ResetToAppCode(bool IsSetChecksum = false)
 		{
 			bool success = true;
-			if (this.AppType == (byte)SK52AppType.BootCode)
+			if (this.AppType == (byte)SkAppType.BootCode)
 			{
 				// Without IsSetChecksum, the AppCode checksum must verify before the signature is
 				// written. A FAIL result aborts before any reset.
@@ -237,7 +237,7 @@ namespace GenericHid
 				System.Threading.Thread.Sleep(250);
 
 				this.FindTheHid(true);
-				if (this.myDeviceDetected && this.AppType == (byte)SK52AppType.AppCode)
+				if (this.myDeviceDetected && this.AppType == (byte)SkAppType.AppCode)
 				{
 					success = true;
 					break;
@@ -330,7 +330,7 @@ namespace GenericHid
 			// Version is in hundredths, e.g. 123 is shown as "1.23".
 			string text = "PartNo = " + this.PartNumber.ToString("X") + ", Version = " + ((float)this.Version / 100.0f).ToString("F") + ", Revision = " + this.Revision.ToString("D");
 
-			if (this.AppType == (byte)SK52AppType.BootCode)
+			if (this.AppType == (byte)SkAppType.BootCode)
 			{
 				text += ", AppType = BootCode";
 			}
@@ -362,7 +362,7 @@ namespace GenericHid
 			// Frame: command, total frame length including these two bytes, then the payload.
 			// Write sends MessageBuffer[1] bytes, so byte 1 must hold the whole length.
 			System.Array.Clear(this.MessageBuffer, 0, this.MessageBuffer.Length);
-			this.MessageBuffer[0] = (byte)AdapterCommand.SET_CONTROL_PARAMETER;
+			this.MessageBuffer[0] = (byte)emSK6100CmdCode.CMD_SET_CONTROL_PARAMETER;
 			this.MessageBuffer[1] = 4;
 			this.MessageBuffer[2] = (byte)parameterIndex;
 			this.MessageBuffer[3] = (byte)parameterValue;
@@ -402,7 +402,7 @@ namespace GenericHid
 
 				// A KEY_CODE frame arriving first is treated as the event, with no separate
 				// response.
-				if (responseHead[0] != (byte)AdapterResponse.KEY_CODE)
+				if (responseHead[0] != (byte)emSK6100CmdCode.CMD_I2C_INTERRUPT_REPORT)
 				{
 					if (responseHead[1] > 3)
 					{
@@ -429,7 +429,7 @@ namespace GenericHid
 					}
 				}
 
-				if (responseHead[0] != (byte)AdapterResponse.KEY_CODE)
+				if (responseHead[0] != (byte)emSK6100CmdCode.CMD_I2C_INTERRUPT_REPORT)
 				{
 					if (isWaitEvent)
 					{
@@ -447,7 +447,7 @@ namespace GenericHid
 				}
 
 				this.EventLength = 0;
-				if (responseHead[0] == (byte)AdapterResponse.KEY_CODE)
+				if (responseHead[0] == (byte)emSK6100CmdCode.CMD_I2C_INTERRUPT_REPORT)
 				{
 					int size = responseHead[1] - 3;
 					if (size > 0)
@@ -491,7 +491,7 @@ namespace GenericHid
 
 				this.EventLength = 0;
 				// A non-KEY_CODE header is consumed, but its payload stays in the port.
-				if (responseHead[0] == (byte)AdapterResponse.KEY_CODE)
+				if (responseHead[0] == (byte)emSK6100CmdCode.CMD_I2C_INTERRUPT_REPORT)
 				{
 					int size = responseHead[1] - 3;
 					if (size > 0)
@@ -517,7 +517,7 @@ namespace GenericHid
 			}
 		}
 
-		public bool WaitForBytes(int numberOfBytes, int timeoutInMs)
+		public bool WaitForBytes(int numberOfBytes, int timeoutInMs = 500)
 		{
 			System.DateTime startTime = System.DateTime.Now;
 			while ((System.DateTime.Now - startTime).TotalMilliseconds < timeoutInMs)
@@ -538,8 +538,8 @@ namespace GenericHid
 			return (this.Sk52BootCodeInfo.MfrFlashStartAddr >= this.Sk52AppCodeInfo.DbFlashBlockStartAddr && !(this.Sk52BootCodeInfo.MfrFlashEndAddr > this.Sk52AppCodeInfo.DbFlashBlockEndAddr));
 		}
 
-		public abstract bool Read(long startAddr, long length, byte[] buffer, long index);
-		public abstract bool Write(long startAddr, long length, byte[] buffer, long index);
+		public abstract bool Read(long startAddr, long length, byte[] buffer, long index = 0);
+		public abstract bool Write(long startAddr, long length, byte[] buffer, long index = 0);
 		public abstract bool GetFlashOpInfo();
 		public abstract bool CmdGetDeviceInfo();
 		public abstract bool CmdReset();

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Windows.Forms;
 
-namespace HID_Test_Application
+namespace GenericHid
 {
     class Common
     {
@@ -10,6 +10,46 @@ namespace HID_Test_Application
         /// Must be assigned before any display call; these methods never check for null.
         /// </summary>
         static public ListBox lstResults = null;
+
+        static frmMain form = null;
+
+        /// <summary>
+        /// The form whose lstResults receives every display call.
+        /// </summary>
+        static public frmMain frm
+        {
+            get { return form; }
+            set { form = value; lstResults = value.lstResults; }
+        }
+
+        /// <summary>
+        /// Swallows mouse messages during one DoEvents.
+        /// </summary>
+        class MouseMessageFilter : IMessageFilter
+        {
+            public bool PreFilterMessage(ref Message m)
+            {
+                return m.Msg >= 0x0200 && m.Msg <= 0x020E;   // WM_MOUSEFIRST..WM_MOUSELAST
+            }
+        }
+
+        /// <summary>
+        /// Drops the mouse messages queued while a blocking operation ran, so a click made
+        /// meanwhile does not fire a button that is enabled again.
+        /// </summary>
+        public static void FlushMouseMessages()
+        {
+            MouseMessageFilter filter = new MouseMessageFilter();
+            Application.AddMessageFilter(filter);
+            try
+            {
+                Application.DoEvents();
+            }
+            finally
+            {
+                Application.RemoveMessageFilter(filter);
+            }
+        }
 
         public static void HandleException(string moduleName, Exception e)
         {
