@@ -250,12 +250,10 @@ namespace GenericHid
             MessageBuffer[1] = 0xD;
             MessageBuffer[2] = 0xC3;
             bool bReturn = Execute(CommunicationType.SMBUS_WRITE_WORD_DATA, isWaitEvent:true);
-            // This check reads the event code at EventBuffer[0], while CmdReset and CmdFwuDone
-            // read it at EventBuffer[1].
-            if (bReturn && EventBuffer[0] == SMBUS_KBC_EVENT_FWU_STATUS)
+            if (bReturn && EventBuffer[1] == SMBUS_KBC_EVENT_FWU_STATUS)
             {
-                ErrorCode = EventBuffer[1];
-                bReturn = (EventBuffer[1] == SMBUS_KBC_FWU_READY_FOR_UPDATE);
+                ErrorCode = EventBuffer[2];
+                bReturn = (EventBuffer[2] == SMBUS_KBC_FWU_READY_FOR_UPDATE);
             }
             else
                 bReturn = false;
@@ -278,10 +276,10 @@ namespace GenericHid
 
             // If the write succeeds but the event is not an FWU status, the method still returns
             // true without checking for program-done.
-            if (bReturn && (EventBuffer[0] == SMBUS_KBC_EVENT_FWU_STATUS))
+            if (bReturn && (EventBuffer[1] == SMBUS_KBC_EVENT_FWU_STATUS))
             {
-                ErrorCode = EventBuffer[1];
-                bReturn = (EventBuffer[1] == SMBUS_KBC_FWU_PROGRAM_DONE);
+                ErrorCode = EventBuffer[2];
+                bReturn = (EventBuffer[2] == SMBUS_KBC_FWU_PROGRAM_DONE);
             }
 
             return bReturn;

@@ -44,7 +44,7 @@ namespace GenericHid
             // 
             // cboComPortName
             // 
-            this.cboComPortName.Location = new System.Drawing.Point(140, 12);
+            this.cboComPortName.Location = new System.Drawing.Point(175, 12);
             this.cboComPortName.Name = "cboComPortName";
             this.cboComPortName.Size = new System.Drawing.Size(220, 21);
             // 
@@ -57,7 +57,7 @@ namespace GenericHid
             // 
             // txtI2cSlaveAddress
             // 
-            this.txtI2cSlaveAddress.Location = new System.Drawing.Point(140, 42);
+            this.txtI2cSlaveAddress.Location = new System.Drawing.Point(175, 42);
             this.txtI2cSlaveAddress.Name = "txtI2cSlaveAddress";
             this.txtI2cSlaveAddress.Size = new System.Drawing.Size(60, 20);
             // 
@@ -71,14 +71,14 @@ namespace GenericHid
             // cboProtocol
             // 
             this.cboProtocol.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
-            this.cboProtocol.Location = new System.Drawing.Point(140, 72);
+            this.cboProtocol.Location = new System.Drawing.Point(175, 72);
             this.cboProtocol.Name = "cboProtocol";
             this.cboProtocol.Size = new System.Drawing.Size(220, 21);
             // 
             // btnOK
             // 
             this.btnOK.DialogResult = System.Windows.Forms.DialogResult.OK;
-            this.btnOK.Location = new System.Drawing.Point(204, 110);
+            this.btnOK.Location = new System.Drawing.Point(239, 110);
             this.btnOK.Name = "btnOK";
             this.btnOK.Size = new System.Drawing.Size(75, 25);
             this.btnOK.Text = "OK";
@@ -87,7 +87,7 @@ namespace GenericHid
             // btnCancel
             // 
             this.btnCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-            this.btnCancel.Location = new System.Drawing.Point(285, 110);
+            this.btnCancel.Location = new System.Drawing.Point(320, 110);
             this.btnCancel.Name = "btnCancel";
             this.btnCancel.Size = new System.Drawing.Size(75, 25);
             this.btnCancel.Text = "Cancel";
@@ -96,7 +96,7 @@ namespace GenericHid
             // 
             this.AcceptButton = this.btnOK;
             this.CancelButton = this.btnCancel;
-            this.ClientSize = new System.Drawing.Size(375, 148);
+            this.ClientSize = new System.Drawing.Size(410, 148);
             this.Controls.Add(this.lblComPortName);
             this.Controls.Add(this.cboComPortName);
             this.Controls.Add(this.lblI2cSlaveAddress);

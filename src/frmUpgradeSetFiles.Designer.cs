@@ -56,9 +56,9 @@ namespace GenericHid
             // 
             // txtCodeFileName
             // 
-            this.txtCodeFileName.Location = new System.Drawing.Point(130, 12);
+            this.txtCodeFileName.Location = new System.Drawing.Point(150, 12);
             this.txtCodeFileName.Name = "txtCodeFileName";
-            this.txtCodeFileName.Size = new System.Drawing.Size(380, 20);
+            this.txtCodeFileName.Size = new System.Drawing.Size(360, 20);
             // 
             // btnBrowseCode
             // 
@@ -77,7 +77,7 @@ namespace GenericHid
             // 
             // txtCodeFilePassword
             // 
-            this.txtCodeFilePassword.Location = new System.Drawing.Point(130, 42);
+            this.txtCodeFilePassword.Location = new System.Drawing.Point(150, 42);
             this.txtCodeFilePassword.Name = "txtCodeFilePassword";
             this.txtCodeFilePassword.PasswordChar = '*';
             this.txtCodeFilePassword.Size = new System.Drawing.Size(200, 20);
@@ -91,9 +91,9 @@ namespace GenericHid
             // 
             // txtMfrDataFileName
             // 
-            this.txtMfrDataFileName.Location = new System.Drawing.Point(130, 72);
+            this.txtMfrDataFileName.Location = new System.Drawing.Point(150, 72);
             this.txtMfrDataFileName.Name = "txtMfrDataFileName";
-            this.txtMfrDataFileName.Size = new System.Drawing.Size(380, 20);
+            this.txtMfrDataFileName.Size = new System.Drawing.Size(360, 20);
             // 
             // btnBrowseMfrData
             // 
@@ -112,9 +112,9 @@ namespace GenericHid
             // 
             // txtMatrixDataFileName
             // 
-            this.txtMatrixDataFileName.Location = new System.Drawing.Point(130, 102);
+            this.txtMatrixDataFileName.Location = new System.Drawing.Point(150, 102);
             this.txtMatrixDataFileName.Name = "txtMatrixDataFileName";
-            this.txtMatrixDataFileName.Size = new System.Drawing.Size(380, 20);
+            this.txtMatrixDataFileName.Size = new System.Drawing.Size(360, 20);
             // 
             // btnBrowseMatrixData
             // 
