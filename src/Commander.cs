@@ -995,6 +995,10 @@ namespace GenericHid
                 if (myDeviceDetected)
                 {
                     // The device was detected.
+                    // Device changes of this path are notified to NotifyForm; an earlier
+                    // registration is dropped first.
+                    if (deviceNotificationHandle != IntPtr.Zero) MyDeviceManagement.StopReceivingDeviceNotifications(deviceNotificationHandle);
+                    MyDeviceManagement.RegisterForDeviceNotifications(myDevicePathName, NotifyForm, hidGuid, ref deviceNotificationHandle);
                     // Learn the capabilities of the device.
                     if (Protocol == 0x51)
                     {

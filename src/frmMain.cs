@@ -181,8 +181,9 @@ namespace GenericHid
 					//If WParam contains DBT_DEVNODES_CHANGED, a device has been added or removed.
 					Debug.WriteLine("A device node has been added or removed.");
 
-					if (chkAutoincrement.Checked)
+					if (chkAutoincrement.Checked && !MyProgrammer.Commander.myDeviceDetected)
 					{
+						btnProgram_Click(this, EventArgs.Empty);
 					}
 				}
 
