@@ -61,7 +61,6 @@ namespace GenericHid
         // Pseudo-terminal: the chip holds the master; the host opens the slave path.
         int master = -1, slave = -1;
         public string SlavePath;
-        Thread reader;
         volatile bool pulledOut;
 
         /// <summary>
@@ -412,8 +411,7 @@ namespace GenericHid
             tcgetattr(slave, termios);
             cfmakeraw(termios);
             tcsetattr(slave, TCSANOW, termios);
-            reader = new Thread(ReadFromHost) { IsBackground = true, Name = "Simulated chip" };
-            reader.Start();
+            new Thread(ReadFromHost) { IsBackground = true, Name = "Simulated chip" }.Start();
         }
 
         /// <summary>
