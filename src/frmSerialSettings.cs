@@ -47,10 +47,11 @@ namespace GenericHid
             if (!byte.TryParse(txtI2cSlaveAddress.Text.Trim(), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out address))
             {
                 MessageBox.Show(this, "The I2C slave address must be a hex byte (00 to FF).", Text);
-                DialogResult = DialogResult.None;
+                txtI2cSlaveAddress.Focus();
                 return;
             }
             I2cSlaveAddress = address;
+            DialogResult = DialogResult.OK;
         }
     }
 }
