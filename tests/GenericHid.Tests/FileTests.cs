@@ -19,7 +19,7 @@ namespace GenericHid.Tests
             saver.ReadCodeSize = 300;
             for (int i = 0; i < 300; i++) saver.ReadCodeBuffer[i] = (byte)(i * 7);
             saver.Save(code, "secret", Path.Combine(dir, "chip_MfrData.bin"), Path.Combine(dir, "chip_MatrixData.bin"));
-            Assert.NotEqual(saver.ReadCodeBuffer[299], File.ReadAllBytes(code)[299]);
+            Assert.NotEqual(300, new FileInfo(code).Length);
 
             Bootloader loader = new Bootloader();
             loader.SetFiles(code, "secret", "", "");
