@@ -16,7 +16,6 @@ namespace GenericHid
         public string Password
         {
             get { return txtPassword.Text; }
-            set { txtPassword.Text = value ?? ""; }
         }
     }
 }

@@ -11,15 +11,12 @@ namespace GenericHid
         /// </summary>
         static public ListBox lstResults = null;
 
-        static frmMain form = null;
-
         /// <summary>
         /// The form whose lstResults receives every display call.
         /// </summary>
         static public frmMain frm
         {
-            get { return form; }
-            set { form = value; lstResults = value.lstResults; }
+            set { lstResults = value.lstResults; }
         }
 
         /// <summary>
