@@ -145,7 +145,7 @@ namespace GenericHid
                 // Block IDs and in-block offsets are single bytes, so blocks above 255 and block
                 // sizes above 256 cannot be addressed.
                 measuredBlkID = (byte)(startAddr / BlockSize);
-                CmdFlashBlockOperation(measuredBlkID, FlashOperation.Read);
+                if (!CmdFlashBlockOperation(measuredBlkID, FlashOperation.Read)) return false;
                 measuredAddr = (byte)(startAddr % BlockSize);
                 bool DataIsRemaining = false;
                 while (DataIsRemaining == false)
@@ -164,10 +164,10 @@ namespace GenericHid
                     }
                     if ((startAddr + measuredLength) > EndAddr)
                     {
-                        measuredLength = (byte)(EndAddr - startAddr + 1);
+                        measuredLength = (byte)(EndAddr - startAddr);
                         DataIsRemaining = true;
                     }
-                    CmdTempBufSequentialRead(measuredAddr, measuredLength);
+                    if (!CmdTempBufSequentialRead(measuredAddr, measuredLength)) return false;
                     for (int i = 0; i < measuredLength; i++)
                         buffer[index + i] = ReadData[i];
                     measuredAddr += measuredLength;
@@ -194,11 +194,11 @@ namespace GenericHid
                 measuredBlkID = (byte)(startAddr / BlockSize);
                 // Loading the block first means bytes outside the written range keep their current
                 // flash contents when the whole block is written back.
-                CmdFlashBlockOperation(measuredBlkID, FlashOperation.Read);
+                if (!CmdFlashBlockOperation(measuredBlkID, FlashOperation.Read)) return false;
                 measuredAddr = (byte)(startAddr % BlockSize);
                 // Sets the device's temp-buffer write pointer to the start offset; each sequential
                 // write advances it.
-                CmdSetTempBufWriteAddr(measuredAddr);
+                if (!CmdSetTempBufWriteAddr(measuredAddr)) return false;
                 bool DataIsRemaining = false;
                 while (DataIsRemaining == false)
                 {
@@ -215,10 +215,10 @@ namespace GenericHid
                     }
                     if ((startAddr + measuredLength) > EndAddr)
                     {
-                        measuredLength = (byte)(EndAddr - startAddr + 1);
+                        measuredLength = (byte)(EndAddr - startAddr);
                         DataIsRemaining = true;
                     }
-                    CmdTempBufSequentialWrite(measuredLength, buffer, index);
+                    if (!CmdTempBufSequentialWrite(measuredLength, buffer, index)) return false;
                     measuredAddr += measuredLength;
                     // The device returns its advanced write pointer. On a mismatch the method
                     // stops before this block is committed.
@@ -228,7 +228,7 @@ namespace GenericHid
                 }
                 // Commits the temp buffer to flash. Execute waits 10 ms after this command before
                 // polling.
-                CmdFlashBlockOperation(measuredBlkID, FlashOperation.Write);
+                if (!CmdFlashBlockOperation(measuredBlkID, FlashOperation.Write)) return false;
             }
             ResultFile.WriteLine("Write Completed.");
             return true;
@@ -359,9 +359,8 @@ namespace GenericHid
 		        InFeatureReportBuffer = new byte[MyHid.Capabilities.FeatureReportByteLength];
 	
 		        OutFeatureReportBuffer [0] = ReportID;
-		        // Copies FeatureReportByteLength − 1 bytes from the 8-byte MessageBuffer, so the
-		        // report may be at most 9 bytes long. A longer one throws and ends in the catch.
-		        for (int i = 1; i < OutFeatureReportBuffer.Length; i ++) 
+		        // Copies at most the 8 bytes of MessageBuffer; the rest of a longer report stays 0.
+		        for (int i = 1; i < Math.Min(OutFeatureReportBuffer.Length, MessageBuffer.Length + 1); i ++)
 			        OutFeatureReportBuffer[i] = MessageBuffer[i-1];
 		
 		        Success = MyHid.SendFeatureReport (hidHandle, OutFeatureReportBuffer);
@@ -390,7 +389,7 @@ namespace GenericHid
 			        Success = MyHid.GetFeatureReport (hidHandle, ref InFeatureReportBuffer);
 			        if (Success)
 			        {
-				        for (int i = 1; i < InFeatureReportBuffer.Length; i ++)
+				        for (int i = 1; i < Math.Min(InFeatureReportBuffer.Length, ResponseBuffer.Length + 1); i ++)
 				        {
 					        ResponseBuffer[i-1] = InFeatureReportBuffer[i];
 				        }
@@ -428,7 +427,7 @@ namespace GenericHid
             bool DeviceFound = false;
             String[] DevicePathName = new String[128];
             String functionName = "";
-            Guid HidGuid = Guid.Empty;
+            HidGuid = Guid.Empty;
             int MemberIndex = 0;
 
             try
@@ -510,7 +509,7 @@ namespace GenericHid
                                     MyHid.Capabilities = MyHid.GetDeviceCapabilities(hidHandle);
                                     if (MyHid.Capabilities.FeatureReportByteLength >= 7)
                                     {
-                                        MaxDataLen = (Int32)MyHid.Capabilities.FeatureReportByteLength - 1;
+                                        MaxDataLen = Math.Min((Int32)MyHid.Capabilities.FeatureReportByteLength - 1, MessageBuffer.Length);
                                         myDevicePathName = DevicePathName[MemberIndex];
                                         
                                         Success = CmdGetDeviceInfo();

@@ -83,8 +83,9 @@ namespace GenericHid
         public string myDevicePathName;
 
         /// <summary>
-        /// Feature report length without the report ID byte, set in FindTheHid. SK51 reads move
-        /// MaxDataLen - 1 bytes per command and writes move MaxDataLen - 2.
+        /// Feature report length without the report ID byte, at most MAX_PACKET_LENGTH, set in
+        /// FindTheHid. SK51 reads move MaxDataLen - 1 bytes per command and writes move
+        /// MaxDataLen - 2.
         /// </summary>
         int MaxDataLen;
         byte[] MessageBuffer;
@@ -164,7 +165,7 @@ namespace GenericHid
                 block = (byte)(startAddr / BlockSize);
                 // Loads the whole block from flash into the device temp buffer; the chunks below
                 // are read out of that buffer by offset.
-                CmdFlashBlockOperation(block, FlashOperation.Read);
+                if (!CmdFlashBlockOperation(block, FlashOperation.Read)) return false;
                 offset = (byte)(startAddr % BlockSize);
 
                 bool loop = false;
@@ -184,11 +185,11 @@ namespace GenericHid
                     }
                     if (startAddr + len > endAddr)
                     {
-                        len = (byte)(endAddr - startAddr + 1);
+                        len = (byte)(endAddr - startAddr);
                         loop = true;
                     }
 
-                    CmdTempBufSequentialRead(offset, len);
+                    if (!CmdTempBufSequentialRead(offset, len)) return false;
                     for (int i = 0; i < len; i++) buffer[index + i] = ReadData[i];
                     offset += len;
                     index += len;
@@ -224,13 +225,13 @@ namespace GenericHid
             {
                 // Read the block data from the device flash to the device temp buffer because flash data is lost by block erase
                 block = (byte)(startAddr / BlockSize);
-                CmdFlashBlockOperation(block, FlashOperation.Read);
+                if (!CmdFlashBlockOperation(block, FlashOperation.Read)) return false;
 
                 // Specify the start address in the device temp block to write data
                 offset = (byte)(startAddr % BlockSize);
                 // Points the write pointer at the first byte to change. Bytes before it keep the
                 // values just loaded from flash.
-                CmdSetTempBufWriteAddr(offset);
+                if (!CmdSetTempBufWriteAddr(offset)) return false;
 
                 bool loop = false;
                 while (!loop)
@@ -249,11 +250,11 @@ namespace GenericHid
                     }
                     if (startAddr + len > endAddr)
                     {
-                        len = (byte)(endAddr - startAddr + 1);
+                        len = (byte)(endAddr - startAddr);
                         loop = true;
                     }
 
-                    CmdTempBufSequentialWrite(len, buffer, index);
+                    if (!CmdTempBufSequentialWrite(len, buffer, index)) return false;
                     offset += len;
                     // If the echoed pointer did not advance by exactly len, the transfer stopped.
                     // Write then returns before the flash write for this block is issued; blocks
@@ -264,7 +265,7 @@ namespace GenericHid
                 }
 
                 // Write the temp buffer to the device flash
-                CmdFlashBlockOperation(block, FlashOperation.Write);
+                if (!CmdFlashBlockOperation(block, FlashOperation.Write)) return false;
 
                 Common.DisplayResultSameLine(".");
             }
@@ -307,7 +308,7 @@ namespace GenericHid
                         // inputReportBuffer; Sk52GetFlashOpInfo relies on that.
                         if (buffer != null)
                         {
-                            for (int i = 0; i < bytesReadFromInputReport - 1; i++) buffer[index + i] = inputReportBuffer[i + 1];
+                            for (int i = 0; i < Math.Min(bytesReadFromInputReport - 1, e - startAddr); i++) buffer[index + i] = inputReportBuffer[i + 1];
                         }
 
                         // Advances by the bytes actually received, not by the requested size.
@@ -315,6 +316,11 @@ namespace GenericHid
                         startAddr += (bytesReadFromInputReport - 1);
                         Common.DisplayResultSameLine(".");
                     }
+                }
+                else
+                {
+                    Common.DisplayResultNextLine("Read Failed.");
+                    return false;
                 }
             }
 
@@ -352,12 +358,17 @@ namespace GenericHid
             Sk52Response.OpCode = 0xFF;
 
             // Polls every 100 ms until the device reports OpCode 0 after the erase. A failed
-            // status read also ends the wait.
+            // status read ends the wait and the write.
             do
             {
                 System.Threading.Thread.Sleep(100);
                 result = Sk52Cmd_FlashOp_GetStatus();
             } while (result && Sk52Response.OpCode != 0x00);
+            if (!result)
+            {
+                Common.DisplayResultNextLine("Erase Page Failed.");
+                return false;
+            }
 
             while (startAddr < endAddr)
             {
@@ -373,7 +384,7 @@ namespace GenericHid
                         {
                             // Byte 0 of the output report is kept for the report ID, which
                             // RequestToSendOutputReport sets to 0.
-                            for (int i = 0; i < MyHid.Capabilities.InputReportByteLength - 1; i++) outputReportBuffer[i + 1] = buffer[index + i];
+                            for (int i = 0; i < Math.Min(MyHid.Capabilities.InputReportByteLength - 1, e - startAddr); i++) outputReportBuffer[i + 1] = buffer[index + i];
                         }
                         RequestToSendOutputReport();
 
@@ -830,7 +841,7 @@ namespace GenericHid
 
                     if (success)
                     {
-                        for (int i = 1; i < MyFeatureResponseBuffer.Length; i++)
+                        for (int i = 1; i < Math.Min(MyFeatureResponseBuffer.Length, ResponseBuffer.Length + 1); i++)
                         {
                             ResponseBuffer[i - 1] = MyFeatureResponseBuffer[i];
                         }
@@ -943,8 +954,9 @@ namespace GenericHid
                                     // My device has Feature report length of 65 bytes or less
                                     if (MyHid.Capabilities.FeatureReportByteLength >= MAX_PACKET_LENGTH - 1 && MyHid.Capabilities.FeatureReportByteLength <= 65)
                                     {
-                                        // Example: a 9-byte feature report gives MaxDataLen 8.
-                                        MaxDataLen = MyHid.Capabilities.FeatureReportByteLength - 1;
+                                        // Example: a 9-byte feature report gives MaxDataLen 8; longer
+                                        // reports are capped at MAX_PACKET_LENGTH, the buffers' size.
+                                        MaxDataLen = Math.Min(MyHid.Capabilities.FeatureReportByteLength - 1, MAX_PACKET_LENGTH);
 
                                         // Check the device
                                         result = CmdGetDeviceInfo();

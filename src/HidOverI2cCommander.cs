@@ -93,8 +93,8 @@ namespace GenericHid
                 return false;
             }
             // OpCode is set to a non-zero value before polling, so the loop runs at least once.
-            // Polling happens every 100 ms until the device reports idle (0x00), and it stops
-            // early if a status request fails.
+            // Polling happens every 100 ms until the device reports idle (0x00); a failed status
+            // request stops it and the write.
             Sk52Response.OpCode = 0xFF;
             do
             {
@@ -102,6 +102,11 @@ namespace GenericHid
                 bReturn = CmdFwuGetStatus();
             }
             while (bReturn && (Sk52Response.OpCode != 0x00)); // wait until idle
+            if (!bReturn)
+            {
+                Common.DisplayResultNextLine("Erase Page Failed.");
+                return false;
+            }
             
             startWAddr = startAddr;
             while (startWAddr < endWAddr)
@@ -115,7 +120,11 @@ namespace GenericHid
                     // blocks up to the end of the range.
                     while (startWAddr < i) // A page is 64 bytes long
                     {
-                        SendOutputReport(buffer, index);
+                        if (!SendOutputReport(buffer, index))
+                        {
+                            Common.DisplayResultNextLine("Write Failed.");
+                            return false;
+                        }
 
                         index += 64;
                         startWAddr += 64;

@@ -451,7 +451,7 @@ namespace GenericHid {
                     // messages stay out of the write progress line.
                     ret = Read(pageStartAddr, AppInfo.FlashPageSize, pageBuffer, 0);
                     Common.HideDisplay = false;
-                    if(!ret) { Common.DisplayResultNextLine("Read partial page data failed."); }
+                    if(!ret) { Common.DisplayResultNextLine("Read partial page data failed."); return false; }
                     Array.Copy(buffer, index, pageBuffer, pageOffset, pageEndAddr - startAddr);
                 }
                 else {
@@ -550,8 +550,8 @@ namespace GenericHid {
         }
 
         /// <summary>
-        /// Polls the upgrade status every 50 ms until the in-operation bit clears or timeoutInMs
-        /// passes. The status is always queried at least once.
+        /// Polls the upgrade status every 50 ms until the in-operation bit clears, or returns false
+        /// when timeoutInMs passes first. The status is always queried at least once.
         /// </summary>
         public bool WaitForDone(int timeoutInMs) {
             bool ret;
@@ -568,7 +568,7 @@ namespace GenericHid {
                 Thread.Sleep(50);
             } while(((DateTime.Now - start).TotalMilliseconds < timeoutInMs));
             Debug.WriteLine("Timeout End:" + DateTime.Now.ToString("ss.fff"));
-            return ret;
+            return false;
         }
 
         public bool CmdDisable() {
@@ -779,7 +779,7 @@ namespace GenericHid {
                         if(!success) {
                             ErrorCode = ERR_TIMEOUT;
                             Thread.Sleep(50);
-                            continue;
+                            break;
                         }
 
                         switch(comport.ReadByte()) {
@@ -792,6 +792,8 @@ namespace GenericHid {
                             }
                         }
                     }
+                    // A message byte left without a reply retries the full command.
+                    if(!success) continue;
                     // After the last message byte, the whole response must arrive within
                     // MAX_RESPONSE_TIME. Otherwise the full command is retried, up to five times
                     // in all.

@@ -161,13 +161,18 @@ namespace GenericHid
                 Common.DisplayResultNextLine("Erase Page Failed.");
                 return false;
             }
-            // This waits in 100 ms steps until the status reports OpCode 0, or until a status call
-            // fails. Writing starts only after that.
+            // This waits in 100 ms steps until the status reports OpCode 0. Writing starts only
+            // after that; a failed status call ends the write.
             do
             {
                 System.Threading.Thread.Sleep(100);
                 res = CmdFwuGetStatus();
             } while (res && CurResponse.OpCode != 0);
+            if (!res)
+            {
+                Common.DisplayResultNextLine("Erase Page Failed.");
+                return false;
+            }
 
             res = CmdFwuSetWriteAddress(eraseStartAddr, endAddr2);
             if (!res)

@@ -345,6 +345,7 @@ namespace GenericHid
                 // The KBC answers with an event, so the checksum is taken from the event buffer
                 Sk52Response.Checksum = (ushort)(EventBuffer[5] * MAX_PACKET_LENGTH + EventBuffer[4]);
             }
+            else bReturn = false;
 
             return bReturn;
         }

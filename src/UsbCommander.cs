@@ -479,7 +479,8 @@ namespace GenericHid
                 bool isOK;
                 byte blockID = (byte)(FlashOpWriteStartAddr / MyCodeInfo.FlashPageSize);
                 byte writeLength;
-                int bytesWritten = 0;
+                // Counts from the write offset in the block that CmdFwuSetWriteAddress set.
+                int bytesWritten = (int)(FlashOpWriteStartAddr % MyCodeInfo.FlashPageSize);
                 bool isExit = false;
                 // Each packet carries at most FeaturePacketDataLen - 2 data bytes and stops at the
                 // page end or FlashOpWriteEndAddr. Example: page 64 and FeaturePacketDataLen 8
@@ -505,7 +506,7 @@ namespace GenericHid
                     if (!isOK) return isOK;
                     bytesWritten += writeLength;
                     // After each packet the device reports its temp buffer write address. Any
-                    // value other than the bytes sent so far aborts before the block Write
+                    // value other than the offset reached so far aborts before the block Write
                     // operation.
                     if(CurResponse.BlockWriteAddr != bytesWritten) return false;
 
@@ -519,8 +520,7 @@ namespace GenericHid
             else
             {
                 //side effect: if exception is thrown. unregistered exception is thrown. So, CheckSKError should be surrounded by 'try'
-                RequestToSendOutputReport(length, buffer, index);
-                return true;
+                return RequestToSendOutputReport(length, buffer, index) > 0;
             }
         }
 

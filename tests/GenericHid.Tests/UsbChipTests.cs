@@ -1,4 +1,5 @@
 using System.IO;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace GenericHid.Tests
@@ -9,6 +10,11 @@ namespace GenericHid.Tests
         {
             Log.Start();
         }
+
+        /// <summary>
+        /// One for all tests: each CMLCommander holds its two report files open.
+        /// </summary>
+        internal static readonly CMLProgrammer Cml = new CMLProgrammer();
 
         static Programmer NewProgrammer()
         {
@@ -111,6 +117,61 @@ namespace GenericHid.Tests
             Assert.False(programmer.Program());
             Assert.False(new Bootloader().FindDevice());
             Assert.Contains("Device is not found.", Log.Text);
+        }
+
+        [Fact]
+        public void WritesAndReadsEndingInsideABlockOrReportStayInTheirRange()
+        {
+            Chip.PlugIn("SK51");
+            byte[] data = Chip.Pattern(10, 9), back = new byte[10], next = new byte[11];
+            Commander commander = NewProgrammer().Commander;
+            Assert.True(commander.FindTheHid());
+            Assert.True(commander.Read(commander.DataStartAddress, 11, next, 0));
+            Assert.True(commander.Write(commander.DataStartAddress, 10, data, 0));
+            Assert.True(commander.Read(commander.DataStartAddress, 10, back, 0));
+            Assert.Equal(data, back);
+            Assert.True(commander.Read(commander.DataStartAddress, 11, back = new byte[11], 0));
+            Assert.Equal(next[10], back[10]);
+
+            CMLProgrammer cml = Cml;
+            cml.SelectProduct(CMLProgrammer.SkProduct.SK5100);
+            Assert.True(cml.FindDevice());
+            data = Chip.Pattern(10, 11);
+            Assert.True(cml.cMLCommander.Write(cml.cMLCommander.DataStartAddress, 10, data, 0));
+            Assert.True(cml.cMLCommander.Read(cml.cMLCommander.DataStartAddress, 10, back = new byte[10], 0));
+            Assert.Equal(data, back);
+
+            Chip.PlugIn("SK52");
+            Bootloader bootloader = new Bootloader();
+            Assert.True(bootloader.FindDevice());
+            Assert.True(bootloader.Commander.ResetToBootCodeIfNeeded());
+            data = Chip.Pattern(100, 5);
+            Assert.True(bootloader.Commander.Write(bootloader.Commander.DataStartAddress, 100, data, 0));
+            Assert.True(bootloader.Commander.Read(bootloader.Commander.DataStartAddress, 100, back = new byte[100], 0));
+            Assert.Equal(data, back);
+        }
+
+        [Fact]
+        public void ReadsFromAPulledOutChipFail()
+        {
+            Chip.PlugIn("SK51");
+            Commander commander = NewProgrammer().Commander;
+            Assert.True(commander.FindTheHid());
+            CMLProgrammer cml = Cml;
+            cml.SelectProduct(CMLProgrammer.SkProduct.SK5100);
+            Assert.True(cml.FindDevice());
+            Chip.PullOut();
+            Assert.False(commander.Read(commander.DataStartAddress, 64, new byte[64], 0));
+            Assert.False(cml.cMLCommander.Read(cml.cMLCommander.DataStartAddress, 64, new byte[64], 0));
+
+            Chip.PlugIn("SK52");
+            Bootloader bootloader = new Bootloader();
+            Assert.True(bootloader.FindDevice());
+            Assert.True(bootloader.Commander.ResetToBootCodeIfNeeded());
+            Chip.PullOut();
+            Task<bool> read = Task.Run(() => bootloader.Commander.Read(bootloader.Commander.DataStartAddress, 256, new byte[256], 0));
+            Assert.True(read.Wait(20000));
+            Assert.False(read.Result);
         }
     }
 }
