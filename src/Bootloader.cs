@@ -434,8 +434,8 @@ namespace GenericHid
         /// </summary>
         public bool Program(bool reload)
         {
-            if(!Commander.myDeviceDetected)
-                FindDevice();
+            if(!Commander.myDeviceDetected && !FindDevice())
+                return false;
 
             if (Commander.myDeviceDetected)
             {
@@ -624,8 +624,13 @@ namespace GenericHid
                 }
 
                 // With no matrix file, the block read back is compared with the matrix region
-                // embedded in the loaded code image, starting 2304 bytes in for the layout above.
-                if (MatrixDataFileName == "")
+                // embedded in the loaded code image, starting 2304 bytes in for the layout above;
+                // with no code file either, it is not verified.
+                if (MatrixDataFileName == "" && CodeFileName == "")
+                {
+                    Common.DisplayResultNextLine("Matrix Data File: File is not set and verification will not be executed.");
+                }
+                else if (MatrixDataFileName == "")
                 {
                     Common.DisplayResultNextLine("Matrix Data File: File is not set and verification will be executed on default matrix data in code file.");
                     for (long i = 0; i < (Commander.Sk52AppCodeInfo.DbFlashBlockSize) * 2; i++)
@@ -707,8 +712,8 @@ namespace GenericHid
             ReadMatrixDataSize = 0;
             ReadMatrixDataChecksum = 0;
 
-            if (!Commander.myDeviceDetected)
-                FindDevice();
+            if (!Commander.myDeviceDetected && !FindDevice())
+                return false;
 
             if (Commander.myDeviceDetected)
             {

@@ -293,7 +293,7 @@ namespace GenericHid
             try
             {
                 bool ret;
-                FileStream fsOut = File.OpenWrite(fileName);
+                FileStream fsOut = File.Create(fileName);
                 ret = this.Save(fsOut);
                 fsOut.Close();
                 this.cMLCommander.ResultFile.WriteLine("Save Completed.");

@@ -11,6 +11,7 @@ namespace GenericHid
 		/// Holds the main form so other code can reach it.
 		/// </summary>
 		internal static frmMain FrmMy;
+		[System.STAThread]
 		public static void Main()
 		{
 			FrmMy = new frmMain();

@@ -164,7 +164,7 @@ namespace GenericHid
 
         public bool Program(bool reload)
         {
-            if (!Commander.myDeviceDetected) FindDevice();
+            if (!Commander.myDeviceDetected && !FindDevice()) return false;
             if (Commander.myDeviceDetected)
             {
                 bool ret;
@@ -332,7 +332,7 @@ namespace GenericHid
             ReadMatrixDataSize = 0;
             ReadMatrixDataChecksum = 0;
 
-            if (!Commander.myDeviceDetected) FindDevice();
+            if (!Commander.myDeviceDetected && !FindDevice()) return false;
             if (Commander.myDeviceDetected)
             {
                 bool ret;
@@ -397,11 +397,14 @@ namespace GenericHid
             }
 
             // save Manufacture file
-            FileStream fs1 = File.Create(mfrDataFileName);
-            BinaryWriter bw1 = new BinaryWriter(fs1);
-            bw1.Write(ReadMfrDataBuffer, 0, (int)ReadMfrDataSize);
-            fs1.Close();
-            Common.DisplayResultNextLine("Save mfr data to file: " + mfrDataFileName);
+            if (!String.IsNullOrEmpty(mfrDataFileName))
+            {
+                FileStream fs1 = File.Create(mfrDataFileName);
+                BinaryWriter bw1 = new BinaryWriter(fs1);
+                bw1.Write(ReadMfrDataBuffer, 0, (int)ReadMfrDataSize);
+                fs1.Close();
+                Common.DisplayResultNextLine("Save mfr data to file: " + mfrDataFileName);
+            }
             return true;
         }
 

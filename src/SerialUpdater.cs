@@ -247,15 +247,14 @@ namespace GenericHid
         }
 
         /// <summary>
-        /// Returns true when no device is found, because the whole body is skipped and execution
-        /// falls through to result = true.
+        /// Returns false when no device is found.
         /// </summary>
         public bool Program(bool reload)
         {
             bool result;
 
             // Probes the device only when it has not already been detected.
-            if (this.Commander.myDeviceDetected == false) FindDevice();
+            if (this.Commander.myDeviceDetected == false && !FindDevice()) return false;
 
             if (this.Commander.myDeviceDetected)
             {
@@ -520,9 +519,13 @@ namespace GenericHid
                 }
 
                 // Without a matrix file, the device's matrix block is compared against the default
-                // copy embedded in the loaded code image. This requires the code image to have
-                // been loaded.
-                if (MatrixDataFileName == "")
+                // copy embedded in the loaded code image; without a code file either, it is not
+                // verified.
+                if (MatrixDataFileName == "" && CodeFileName == "")
+                {
+                    Common.DisplayResultNextLine("Matrix Data File: File is not set and verification will not be executed.");
+                }
+                else if (MatrixDataFileName == "")
                 {
                     Common.DisplayResultNextLine("Matrix Data File: File is not set and verification will be executed on default matrix data in code file.");
 
@@ -618,7 +621,7 @@ namespace GenericHid
             ReadMatrixDataSize = 0;
             ReadMatrixDataChecksum = 0;
 
-            if (this.Commander.myDeviceDetected == false) FindDevice();
+            if (this.Commander.myDeviceDetected == false && !FindDevice()) return false;
 
             if (this.Commander.myDeviceDetected)
             {

@@ -159,6 +159,7 @@ namespace GenericHid
             AppArea.Clear();
             BootFwInfo.Clear();
             AppFwInfo.Clear();
+            UpgradeFwInfo.Clear();
             UpgradeArea.Clear();
         }
     }

@@ -489,6 +489,7 @@ namespace GenericHid
         {
             Form fAbout = new AboutBox();
             fAbout.ShowDialog();
+            fAbout.Dispose();
         }
 
         private void cmdLoad_Click(object sender, EventArgs e)
@@ -767,7 +768,7 @@ namespace GenericHid
                 btnSerialProgram.Enabled = false;
                 tabFunction.SelectedTab = tpgSerialUpdater;
                 if (string.IsNullOrEmpty(MySerialUpdater.ComPortName)) SerialSettingsToolStripMenuItem_Click(null, null);
-                if (string.IsNullOrEmpty(MySerialUpdater.ComPortName)) return;
+                if (string.IsNullOrEmpty(MySerialUpdater.ComPortName)) { btnSerialProgram.Enabled = true; return; }
                 if (!MySerialUpdater.AreFilesSelected())
                 {
                     SerialLoadFilesToolStripMenuItem_Click(sender, e);

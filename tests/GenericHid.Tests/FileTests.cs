@@ -48,6 +48,18 @@ namespace GenericHid.Tests
         }
 
         [Fact]
+        public void SaveOverALongerFileLeavesOnlyTheImage()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllBytes(file, new byte[100]);
+            CMLProgrammer programmer = UsbChipTests.Cml;
+            programmer.Load(Chip.TempFile(Chip.Pattern(10, 3)));
+
+            Assert.True(programmer.Save(file));
+            Assert.Equal(Chip.Pattern(10, 3), File.ReadAllBytes(file));
+        }
+
+        [Fact]
         public void EmptyMatrixFileIsRefused()
         {
             string file = Path.GetTempFileName();

@@ -88,6 +88,8 @@ namespace GenericHid.Tests
                 updater.Commander.OpenComPort(updater.ComPortName);
 
                 Assert.False(updater.FindDevice());
+                Assert.False(updater.Program(false));
+                Assert.False(updater.Read(true, true));
                 updater.Commander.CloseComPort();
                 Assert.Contains("Device is not found.", Log.Text);
             }
@@ -117,6 +119,23 @@ namespace GenericHid.Tests
             }
         }
     
+        [Fact]
+        public void MfrFileAloneProgramsAndVerifies()
+        {
+            using (Adapter adapter = new Adapter("smbus", "58"))
+            {
+                SerialUpdater updater = adapter.Updater(0x58, CommunicationProtocol.SMBUS_KEYBOARD);
+                string chip = Path.Combine(NewDir(), "chip");
+                Assert.True(Save(updater, chip, false), Log.Text);
+                File.WriteAllBytes(chip + "_MfrData.bin", Chip.Pattern(32, 5));
+                updater.SetFiles("", "", chip + "_MfrData.bin", "");
+                Assert.True(updater.Load());
+
+                Assert.True(Program(updater), Log.Text);
+                Assert.True(Verify(updater), Log.Text);
+            }
+        }
+
         [Fact]
         public void SmbusChipConfirmsTheStartOfAnUpdate()
         {

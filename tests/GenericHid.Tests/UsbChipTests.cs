@@ -117,6 +117,8 @@ namespace GenericHid.Tests
             Assert.False(programmer.Program());
             Assert.False(new Bootloader().FindDevice());
             Assert.Contains("Device is not found.", Log.Text);
+            Assert.False(new Bootloader().Program(false));
+            Assert.False(new Bootloader().Read(true, true));
         }
 
         [Fact]
