@@ -161,20 +161,20 @@ namespace GenericHid
             bReturn = Read(Sk52BootCodeInfo.AppFlashStartAddr * 2, 0x80/2, tmpbuf, 0);
             if (bReturn)
             {
-                Sk52AppCodeInfo.FwPartNo = (ushort)(tmpbuf[3] * MAX_PACKET_LENGTH + tmpbuf[2]);
-                Sk52AppCodeInfo.FwVersion = (ushort)BcdToInt((ushort)(tmpbuf[5] * MAX_PACKET_LENGTH + tmpbuf[4]));
+                Sk52AppCodeInfo.FwPartNo = (ushort)(tmpbuf[3] * 256 + tmpbuf[2]);
+                Sk52AppCodeInfo.FwVersion = (ushort)BcdToInt((ushort)(tmpbuf[5] * 256 + tmpbuf[4]));
                 Sk52AppCodeInfo.FwRevision = tmpbuf[6];
                 Sk52AppCodeInfo.FwAppType = tmpbuf[7];
-                Sk52AppCodeInfo.AppFlashChecksum = (ushort)(tmpbuf[13] * MAX_PACKET_LENGTH + tmpbuf[12]);
-                Sk52AppCodeInfo.AppSignatureWord = (ushort)(tmpbuf[15] * MAX_PACKET_LENGTH + tmpbuf[14]);
+                Sk52AppCodeInfo.AppFlashChecksum = (ushort)(tmpbuf[13] * 256 + tmpbuf[12]);
+                Sk52AppCodeInfo.AppSignatureWord = (ushort)(tmpbuf[15] * 256 + tmpbuf[14]);
 
-                Sk52AppCodeInfo.MfrFlashStartAddr = (ushort)(tmpbuf[35] * MAX_PACKET_LENGTH + tmpbuf[34]);
-                Sk52AppCodeInfo.AppFlashStartAddr = (ushort)(tmpbuf[37] * MAX_PACKET_LENGTH + tmpbuf[36]);
-                Sk52AppCodeInfo.FlashPageWSize = (ushort)(tmpbuf[39] * MAX_PACKET_LENGTH + tmpbuf[38]);
-                Sk52AppCodeInfo.DbFlashBlockStartAddr = (ushort)(tmpbuf[43] * MAX_PACKET_LENGTH + tmpbuf[42]);
+                Sk52AppCodeInfo.MfrFlashStartAddr = (ushort)(tmpbuf[35] * 256 + tmpbuf[34]);
+                Sk52AppCodeInfo.AppFlashStartAddr = (ushort)(tmpbuf[37] * 256 + tmpbuf[36]);
+                Sk52AppCodeInfo.FlashPageWSize = (ushort)(tmpbuf[39] * 256 + tmpbuf[38]);
+                Sk52AppCodeInfo.DbFlashBlockStartAddr = (ushort)(tmpbuf[43] * 256 + tmpbuf[42]);
                 // The stored value is the exclusive end, so 1 is subtracted to get the last
                 // address of the block.
-                Sk52AppCodeInfo.DbFlashBlockEndAddr = (ushort)(tmpbuf[45] * MAX_PACKET_LENGTH + tmpbuf[44] - 1);
+                Sk52AppCodeInfo.DbFlashBlockEndAddr = (ushort)(tmpbuf[45] * 256 + tmpbuf[44] - 1);
             }
 
             return bReturn;
@@ -188,8 +188,8 @@ namespace GenericHid
             bool bReturn = Execute(CommunicationType.HID_OVER_I2C_FEATURE_CMD);
             if (bReturn)
             {
-                PartNumber = (ushort)(ResponseBuffer[1 + 1] * MAX_PACKET_LENGTH + ResponseBuffer[1 + 0]);
-                Version = BcdToInt((ushort)(ResponseBuffer[1 + 3] * MAX_PACKET_LENGTH + ResponseBuffer[1 + 2]));
+                PartNumber = (ushort)(ResponseBuffer[1 + 1] * 256 + ResponseBuffer[1 + 0]);
+                Version = BcdToInt((ushort)(ResponseBuffer[1 + 3] * 256 + ResponseBuffer[1 + 2]));
                 Revision = ResponseBuffer[1 + 4];
                 AppType = ResponseBuffer[1 + 5];
 
@@ -271,7 +271,7 @@ namespace GenericHid
                 Sk52Response.VerificationStatus = ResponseBuffer[1 + 0];
                 // The response holds the status at byte 1, then the checksum with its low byte
                 // first.
-                Sk52Response.Checksum = (ushort)(ResponseBuffer[1 + 2] * MAX_PACKET_LENGTH + ResponseBuffer[1 + 1]);
+                Sk52Response.Checksum = (ushort)(ResponseBuffer[1 + 2] * 256 + ResponseBuffer[1 + 1]);
             }
             return bReturn;
 
@@ -311,8 +311,8 @@ namespace GenericHid
             {
                 Sk52Response.OpCode = ResponseBuffer[1 + 0];
                 Sk52Response.CpuType = ResponseBuffer[1 + 1];
-                Sk52Response.CurFlashOpStartAddr = (ushort)(ResponseBuffer[1 + 3] * MAX_PACKET_LENGTH + ResponseBuffer[1 + 2]);
-                Sk52Response.CurFlashOpEndAddr = (ushort)(ResponseBuffer[1 + 5] * MAX_PACKET_LENGTH + ResponseBuffer[1 + 4]);
+                Sk52Response.CurFlashOpStartAddr = (ushort)(ResponseBuffer[1 + 3] * 256 + ResponseBuffer[1 + 2]);
+                Sk52Response.CurFlashOpEndAddr = (ushort)(ResponseBuffer[1 + 5] * 256 + ResponseBuffer[1 + 4]);
             }
             return bReturn;
         }

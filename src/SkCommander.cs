@@ -386,7 +386,7 @@ namespace GenericHid
             if (res)
             {
                 //check device partNo valid
-                CurFwInfo.PartNumber = (UInt16)(ResponseBuffer[2] * MAX_PACKET_LENGTH + ResponseBuffer[1]);
+                CurFwInfo.PartNumber = (UInt16)(ResponseBuffer[2] * 256 + ResponseBuffer[1]);
                 // Part numbers below 0x1000 are rejected, and the method returns false even though
                 // the command itself succeeded.
                 if (CurFwInfo.PartNumber < 0x1000)
@@ -397,7 +397,7 @@ namespace GenericHid
                 // recorded as AppCode.
                 if (ResponseBuffer[2] == 0x52) //PartNo=0x52xx
                 {
-                    CurFwInfo.Version = BcdToInt((UInt16)(ResponseBuffer[4] * MAX_PACKET_LENGTH + ResponseBuffer[3]));
+                    CurFwInfo.Version = BcdToInt((UInt16)(ResponseBuffer[4] * 256 + ResponseBuffer[3]));
                     CurFwInfo.Revision = ResponseBuffer[5];
                     // Bit 0 and bit 7 of byte 6 decide the mode. Neither set means AppCode, only
                     // bit 0 means BootCode, and any value with bit 7 set means UpgradeCode.

@@ -180,8 +180,8 @@ namespace GenericHid
             {
                 // ResponseBuffer[0] holds the block length, so the data fields start at index 1.
                 // Two-byte fields are little-endian, with the low byte first.
-                PartNumber = (ushort)(ResponseBuffer[1 + 1] * MAX_PACKET_LENGTH + ResponseBuffer[1 + 0]);
-                Version = BcdToInt((ushort)(ResponseBuffer[1 + 3] * MAX_PACKET_LENGTH + ResponseBuffer[1 + 2]));
+                PartNumber = (ushort)(ResponseBuffer[1 + 1] * 256 + ResponseBuffer[1 + 0]);
+                Version = BcdToInt((ushort)(ResponseBuffer[1 + 3] * 256 + ResponseBuffer[1 + 2]));
                 Revision = ResponseBuffer[1 + 4];
                 AppType = ResponseBuffer[1 + 5];
 
@@ -343,7 +343,7 @@ namespace GenericHid
                 Sk52Response.VerificationStatus = EventBuffer[3];
 
                 // The KBC answers with an event, so the checksum is taken from the event buffer
-                Sk52Response.Checksum = (ushort)(EventBuffer[5] * MAX_PACKET_LENGTH + EventBuffer[4]);
+                Sk52Response.Checksum = (ushort)(EventBuffer[5] * 256 + EventBuffer[4]);
             }
             else bReturn = false;
 
