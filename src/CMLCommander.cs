@@ -103,7 +103,7 @@ namespace GenericHid
         public byte Version;
         public byte Revision;
 
-        byte[] ReadData = new byte[8];
+        byte[] ReadData = new byte[MAX_PACKET_LENGTH];
         public long BlockSize;
         public long DataStartAddress;
         public long DataSize;
@@ -115,8 +115,8 @@ namespace GenericHid
         public CMLCommander()
         {
             // constructor of the class Commander
-            MessageBuffer = new byte[8];
-            ResponseBuffer = new byte[8];
+            MessageBuffer = new byte[MAX_PACKET_LENGTH];
+            ResponseBuffer = new byte[MAX_PACKET_LENGTH];
         }
 
 

@@ -829,8 +829,8 @@ namespace GenericHid
                 // Preloading 0x80 forces at least one poll. A first response byte of 0x80 or more
                 // means the device has not answered yet, so polling continues until that byte
                 // drops below 0x80 or MAX_RESPONSE_TIME (2000 ms) passes.
-                ResponseBuffer[0] = 0x80;
-                while (ResponseBuffer[0] >= 0x80 && (DateTime.Now - timeout).TotalMilliseconds < MAX_RESPONSE_TIME)
+                ResponseBuffer[0] = CMD_MIN;
+                while (ResponseBuffer[0] >= CMD_MIN && (DateTime.Now - timeout).TotalMilliseconds < MAX_RESPONSE_TIME)
                 {
                     // The first byte of a report buffer must be set to the report ID if not using numbered report IDs 
                     MyFeatureResponseBuffer[0] = ReportID;
@@ -852,7 +852,7 @@ namespace GenericHid
                 // A first byte still at 0x80 or more after the deadline means no reply arrived.
                 // Closing the handle also clears myDeviceDetected, so later calls must find the
                 // device again.
-                if (ResponseBuffer[0] >= 0x80)
+                if (ResponseBuffer[0] >= CMD_MIN)
                 {
                     // There was no response from the device. Assume that the device has been removed.
                     CloseCommunications();
