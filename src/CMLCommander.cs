@@ -509,7 +509,7 @@ namespace GenericHid
                                     MyHid.Capabilities = MyHid.GetDeviceCapabilities(hidHandle);
                                     if (MyHid.Capabilities.FeatureReportByteLength >= 7)
                                     {
-                                        MaxDataLen = Math.Min((Int32)MyHid.Capabilities.FeatureReportByteLength - 1, MessageBuffer.Length);
+                                        MaxDataLen = Math.Min(MyHid.Capabilities.FeatureReportByteLength - 1, MessageBuffer.Length);
                                         myDevicePathName = DevicePathName[MemberIndex];
                                         
                                         Success = CmdGetDeviceInfo();

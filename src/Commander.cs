@@ -1073,7 +1073,7 @@ namespace GenericHid
                         //  Set the size of the Input report buffer. 
                         if (MyHid.Capabilities.InputReportByteLength > 0)
                         {
-                            inputReportBuffer = new byte[(int)MyHid.Capabilities.InputReportByteLength];
+                            inputReportBuffer = new byte[MyHid.Capabilities.InputReportByteLength];
                             // A synchronous FileStream over the handle; reads block until an input
                             // report arrives.
                             fileStreamDeviceData = new FileStream(hidHandle, FileAccess.ReadWrite, inputReportBuffer.Length, false);
@@ -1102,7 +1102,7 @@ namespace GenericHid
 
                         if (MyHid.Capabilities.OutputReportByteLength > 0)
                         {
-                            outputReportBuffer = new byte[(int)MyHid.Capabilities.OutputReportByteLength];
+                            outputReportBuffer = new byte[MyHid.Capabilities.OutputReportByteLength];
                         }
 
                         MyHid.FlushQueue(hidHandle);

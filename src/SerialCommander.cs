@@ -328,7 +328,7 @@ namespace GenericHid
 		public string DeviceInfoToString()
 		{
 			// Version is in hundredths, e.g. 123 is shown as "1.23".
-			string text = "PartNo = " + this.PartNumber.ToString("X") + ", Version = " + ((float)this.Version / 100.0f).ToString("F") + ", Revision = " + this.Revision.ToString("D");
+			string text = "PartNo = " + this.PartNumber.ToString("X") + ", Version = " + (this.Version / 100.0f).ToString("F") + ", Revision = " + this.Revision.ToString("D");
 
 			if (this.AppType == (byte)SkAppType.BootCode)
 			{
@@ -344,7 +344,7 @@ namespace GenericHid
 
 		public string DeviceAppCodeInfoToString()
 		{
-			string text = "PartNo = " + this.Sk52AppCodeInfo.FwPartNo.ToString("X") + ", Version = " + ((float)this.Sk52AppCodeInfo.FwVersion / 100.0f).ToString("F") + ", Revision = " + this.Sk52AppCodeInfo.FwRevision.ToString("D");
+			string text = "PartNo = " + this.Sk52AppCodeInfo.FwPartNo.ToString("X") + ", Version = " + (this.Sk52AppCodeInfo.FwVersion / 100.0f).ToString("F") + ", Revision = " + this.Sk52AppCodeInfo.FwRevision.ToString("D");
 			text += ", AppType = AppCode";
 
 			return text;
@@ -364,8 +364,8 @@ namespace GenericHid
 			System.Array.Clear(this.MessageBuffer, 0, this.MessageBuffer.Length);
 			this.MessageBuffer[0] = (byte)emSK6100CmdCode.CMD_SET_CONTROL_PARAMETER;
 			this.MessageBuffer[1] = 4;
-			this.MessageBuffer[2] = (byte)parameterIndex;
-			this.MessageBuffer[3] = (byte)parameterValue;
+			this.MessageBuffer[2] = parameterIndex;
+			this.MessageBuffer[3] = parameterValue;
 			this.MessageLength = 4;
 
 			var success = this.AdapterExecute(CommunicationType.ADAPTER_DIRECT, false);

@@ -233,7 +233,7 @@ namespace GenericHid
             {
                 // The first response byte is the block count. The count is copied into the
                 // caller's length, and that many bytes are copied into buffer.
-                length = (long)ResponseBuffer[0];
+                length = ResponseBuffer[0];
                 for (int r = 0; r < length; r++)
                     buffer[index + r] = ResponseBuffer[1 + r];
             }
